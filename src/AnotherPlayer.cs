@@ -22,8 +22,7 @@ public class AnotherPlayer : DefaultPlayer
       
       _nameText.text = "";
       _rigid = GetComponent<Rigidbody2D>();
-      // Created here so the manager can fill username and id right after Instantiate, before Init
-      // is called.
+      // Created here so Init and the manager can fill it right after Instantiate.
       playerInformation = new PlayerInformation();
    }
 

@@ -110,12 +110,10 @@ public class IngameNetworkPlayManager : MonoBehaviour
             }
             else
             {
-                // Players created on this path keep their empty label text, because Init is not
-                // called.
                 var p = Instantiate(anotherPlayerPrefab, another.position, another.rotation);
                 var a = p.GetComponent<AnotherPlayer>();
-                a.playerInformation.username = another.username;
-                a.playerInformation.id = another.id;
+                a.Init(another.id, another.username);
+                a.playerInformation.damage = another.damage;
                 InGamePlayers.Add(a.playerInformation.id, p);
             }
             
@@ -159,6 +157,7 @@ public class IngameNetworkPlayManager : MonoBehaviour
                     var p = Instantiate(anotherPlayerPrefab, another.position, another.rotation);
                     var a = p.GetComponent<AnotherPlayer>();
                     a.Init(another.id, another.username);
+                    a.playerInformation.damage = another.damage;
                     a.ChangePos(another.position, another.rotation, another.velocity);
                     InGamePlayers.Add(a.playerInformation.id, p);
                 }
