@@ -165,7 +165,7 @@ public static class Game
     {
         foreach (var p in Object.FindObjectsOfType<DefaultPlayer>())
         {
-            Console.WriteLine($"player {p.name} \"{p.playerName}\" at {p.transform.position} facing {p.transform.up} colour {p.GetComponent<SpriteRenderer>().color} hp {p.hp}");
+            Console.WriteLine($"{p.name} \"{p.playerName}\" at {p.transform.position} facing {p.transform.up} {p.GetComponent<SpriteRenderer>().color} hp {p.hp}");
         }
         foreach (var label in Object.FindObjectsOfType<TextMeshProUGUI>())
         {

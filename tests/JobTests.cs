@@ -12,7 +12,7 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// One test a job: the scene as Game builds it, frames of 1/60 s, a game server of its own.
+/// One test a job, through the scene that Game builds, with a game server of its own.
 /// </summary>
 public class JobTests
 {
@@ -51,7 +51,7 @@ public class JobTests
     private static TextMeshProUGUI[] Labels() => Object.FindObjectsOfType<TextMeshProUGUI>();
 
     /// <summary>
-    /// Makes and joins the local player "me", and a second player on the same game server.
+    /// Joins the local player "me" and a second player.
     /// </summary>
     private static NetWork Join(string otherId)
     {
@@ -67,7 +67,7 @@ public class JobTests
 
     private static PlayerInformation[] Post(NetWork other, float x, float y, bool shooting = false)
     {
-        var info = new PlayerInformation { id = other.myId, username = other.myId, position = new Vector2(x, y), rotation = Quaternion.identity, damage = 7, shooting = shooting };
+        var info = new PlayerInformation { id = other.myId, username = other.myId, position = new Vector2(x, y), damage = 7, shooting = shooting };
         return other.InGamePlay(info).ToArray();
     }
 
@@ -190,7 +190,7 @@ public class JobTests
         Assert.False(_manager.InGamePlayers.ContainsKey("me"));
         var shown = _manager.InGamePlayers["bob"].transform;
         Assert.Equal(new Vector3(2, 1, 0), shown.position);
-        Assert.Equal(Quaternion.identity, shown.rotation);
+        Assert.Equal(new Quaternion(), shown.rotation); // the server's, not the prefab's identity
         Assert.Equal("bob", Labels()[1].text);
 
         Post(bob, 3, 1);

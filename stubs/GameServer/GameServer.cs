@@ -11,9 +11,9 @@ using System.Threading;
 public class GameServer
 {
     private readonly HttpListener _listener = new HttpListener();
-    private readonly Dictionary<string, Dictionary<string, string>> _accounts = new Dictionary<string, Dictionary<string, string>>();
-    private readonly Dictionary<string, string> _keys = new Dictionary<string, string>();
-    private readonly Dictionary<string, string> _states = new Dictionary<string, string>();
+    private readonly Dictionary<string, Dictionary<string, string>> _accounts = new();
+    private readonly Dictionary<string, string> _keys = new();
+    private readonly Dictionary<string, string> _states = new();
 
     /// <summary>
     /// Serves the address in the first argument, by default NetWork.URL's default.
@@ -21,7 +21,6 @@ public class GameServer
     public static void Main(string[] args)
     {
         new GameServer(args.Length > 0 ? args[0] : "http://localhost:8080/");
-        Console.WriteLine("Game server ready; Ctrl+C ends it.");
         Thread.Sleep(Timeout.Infinite);
     }
 

@@ -13,8 +13,8 @@ public static class Engine
 {
     public const float FixedDeltaTime = 0.02f;
     internal static readonly List<GameObject> Objects = new List<GameObject>();
-    private static readonly List<(MonoBehaviour owner, IEnumerator routine, double at)> Routines = new List<(MonoBehaviour, IEnumerator, double)>();
-    internal static readonly List<(GameObject obj, double at)> Doomed = new List<(GameObject, double)>();
+    private static readonly List<(MonoBehaviour owner, IEnumerator routine, double at)> Routines = new();
+    internal static readonly List<(GameObject obj, double at)> Doomed = new();
     internal static double _time;
     private static double _fixedTime;
 
