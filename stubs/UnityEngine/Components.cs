@@ -1,5 +1,5 @@
-// Stand-in for the Unity engine and TextMeshPro: the components, input, physics queries, log and
-// attributes that src/ uses, written from its calls.
+// Stand-in for the Unity engine: the components, input, physics queries, log and attributes that
+// src/ uses, written from its calls.
 using System;
 using System.Collections.Generic;
 using System.Linq;
