@@ -7,7 +7,7 @@ public class IngameStaticManager : MonoBehaviour
     public Camera mainCamera;
     public GameObject bullet;
     /// <summary>
-    /// Assigned in Start, not Awake, so other scripts must not read Instance from their own Awake.
+    /// Assigned in Awake, so every other script's Start finds it.
     /// </summary>
     public static IngameStaticManager Instance;
 
@@ -16,10 +16,6 @@ public class IngameStaticManager : MonoBehaviour
     private void Awake()
     {
        playerMask = LayerMask.GetMask("Player"); 
-    }
-
-    private void Start()
-    {
         Instance = this;
     }
 }
