@@ -64,9 +64,8 @@ public class Player : DefaultPlayer
         if (!_isStop)
         {
             _mouse = _camera.ScreenToWorldPoint(Input.mousePosition);
-            // 57.29578 converts radians to degrees (180/π); for example, a cursor straight above
-            // gives 90°.
-            _angle = Mathf.Atan2(_mouse.y - transform.position.y, _mouse.x - transform.position.x) * 57.29578f;
+            // In degrees; for example, a cursor straight above gives 90°.
+            _angle = Mathf.Atan2(_mouse.y - transform.position.y, _mouse.x - transform.position.x) * Mathf.Rad2Deg;
             // The -90 turns the sprite so that its up axis points at the cursor.
             transform.rotation = Quaternion.AngleAxis(_angle - 90f, Vector3.forward);
             // The vertical and horizontal axes are set separately, so diagonals move at speed on
