@@ -48,16 +48,14 @@ public class AnotherPlayer : DefaultPlayer
 
    private void FixedUpdate()
    {
-      var t = this.gameObject;
-      var p = IngameStaticManager.Instance.mainCamera.WorldToScreenPoint(t.transform.position);
+      var p = IngameStaticManager.Instance.mainCamera.WorldToScreenPoint(transform.position);
       // Screen-space offset of 100 pixels above the player's screen point, not world units.
       _namePad.transform.position = new Vector2(p.x, p.y + 100);
    }
 
    public override void Hit(float damage)
    {
-      var s = gameObject.GetComponent<SpriteRenderer>();
-      s.color = Color.red;
+      GetComponent<SpriteRenderer>().color = Color.red;
    }
 
    /// <summary>

@@ -164,7 +164,7 @@ public class IngameNetworkPlayManager : MonoBehaviour
             }
 
 
-            yield return new WaitForSeconds((1f / 60f));
+            yield return new WaitForSeconds(1f / 60f);
         }
 
         // Cleared on exit so PlayGameForTick can start a fresh loop later.

@@ -57,8 +57,7 @@ public class Player : DefaultPlayer
 
     private void Update()
     {
-        var t = this.gameObject;
-        var p = IngameStaticManager.Instance.mainCamera.WorldToScreenPoint(t.transform.position);
+        var p = IngameStaticManager.Instance.mainCamera.WorldToScreenPoint(transform.position);
         _namePad.transform.position = new Vector2(p.x, p.y + 100);
         
         if (!_isStop)
@@ -126,8 +125,7 @@ public class Player : DefaultPlayer
     {
         hp -= damage;
         Debug.LogError("ふきんぐ！！！-AYA!!!!!!!!!!!!!!!");
-        var s = gameObject.GetComponent<SpriteRenderer>();
-        s.color = Color.red;
+        GetComponent<SpriteRenderer>().color = Color.red;
         // Strictly below zero, so hp exactly 0 does not trigger Death.
         if (hp < 0)
         {
