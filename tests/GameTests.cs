@@ -12,15 +12,15 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// One test a job, through the scene that Game builds, with a game server of its own.
+/// Runs the scene that Game builds, each test with a game server of its own.
 /// </summary>
-public class JobTests
+public class GameTests
 {
     private readonly string _url = FreeAddress();
     private readonly StringWriter _log = new StringWriter();
     private readonly IngameNetworkPlayManager _manager;
 
-    public JobTests()
+    public GameTests()
     {
         Console.SetError(_log);
         new GameServer(_url);
